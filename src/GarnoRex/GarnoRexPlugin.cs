@@ -123,88 +123,7 @@ namespace GarnoRex
                 // returns true in that case.
                 if (true == security.ObtainPermission(true))
                 {
-                    DrawingHandler = new DrawingHandler();
-                    Drawing drw = DrawingHandler.GetActiveDrawing();
-                    this.SetDefaultValues();
-
-                    // Assumes the input list holds at least one definition; an empty list throws
-                    // and is reported as a failure.
-                    var input_ids = input.First().GetInput() as Identifier;
-                    var sel_obj = InputDefinitionFactory.GetDrawingObject(input.First());
-                    var processing_object = sel_obj as ReinforcementBase;
-                    // Meshes are rejected again here because inputs can reach Run without going
-                    // through the picker loop.
-                    if (processing_object is null)
-                    {
-                        return false;
-                    }
-                    else if (processing_object is ReinforcementMesh)
-                    {
-                        return false;
-                    }
-                    var transform = new SetPlane(Model);
-
-
-                    // Each Begin pushes a coordinate system; points passed to Add are registered
-                    // with the helper while it is active. The view's display system is pushed
-                    // first and the rebar or set system second, which is why End is called twice
-                    // below.
-                    transform.Begin(((View)processing_object.GetView()).DisplayCoordinateSystem);
-                    var geometries = new List<RebarGeometry>();
-
-                    if (processing_object is ReinforcementSetGroup)
-                    {
-                        var rebars = new List<SingleRebar>();
-                        foreach (Identifier item in ((ReinforcementSetGroup)processing_object).GetModelIdentifiers())
-                        {
-                            rebars.Add(Model.SelectModelObject(item) as SingleRebar);
-                        }
-                        // Geometry is taken only from the first bar of the group; the group is
-                        // assumed to be non-empty and its first member to be a SingleRebar,
-                        // otherwise First or the null cast throws and Run returns false.
-                        geometries.AddRange(rebars.First().GetRebarGeometries(true).Cast<RebarGeometry>());
-
-
-                        var set = rebars.First().GetRebarSet();
-                        transform.Add(geometries.Select(x => x.Shape.Points.Cast<Point>().ToList()).ToList());
-                        transform.Begin(set.GetCoordinateSystem());
-
-                    }
-                    else
-                    {
-                        var id = Model.SelectModelObject(processing_object.ModelIdentifier);
-                        geometries = Get_geometiries(id);
-                        var p_sel = geometries.SelectMany(x => x.Shape.Points.Cast<Point>()).ToList();
-
-                        transform.Add(p_sel);
-                        transform.Begin(id.GetCoordinateSystem());
-                    }
-
-
-                    List<List<Point>> points = new List<List<Point>>();
-
-                    // The outline is built from every bar's first point followed by every bar's
-                    // last point in reverse order, so the polygon walks out along the start ends
-                    // and back along the far ends without crossing itself. With three bars A, B, C
-                    // the order is A0, B0, C0, C1, B1, A1.
-                    var p_0 = geometries.Select(x => x.Shape.Points.Cast<Point>().First()).ToList();
-                    var p_1 = geometries.Select(x => x.Shape.Points.Cast<Point>().Last()).ToList();
-                    p_1.Reverse();
-                    p_0.AddRange(p_1);
-                    // Copies are made so that the points transformed by the plane helper are not
-                    // the same objects as the bar geometry points.
-                    points.Add(p_0.Select(x => new Point(x)).ToList());
-
-
-
-                    transform.Add(points);
-
-                    // The two End calls unwind the two Begin calls in reverse order; removing one
-                    // would leave a plane pushed when Place runs.
-                    transform.End();
-                    transform.End();
-
-                    Place(points, processing_object.GetView());
+                    return DrawOutline(input);
                 }
             }
             catch (Exception exception)
@@ -212,6 +131,98 @@ namespace GarnoRex
                 Console.WriteLine("" + exception.ToString() + "\n");
                 return false;
             }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Outlines the picked bars in their view; Run calls it once the licence check grants
+        /// permission.
+        /// </summary>
+        internal bool DrawOutline(List<InputDefinition> input)
+        {
+            DrawingHandler = new DrawingHandler();
+            Drawing drw = DrawingHandler.GetActiveDrawing();
+            this.SetDefaultValues();
+
+            // Assumes the input list holds at least one definition; an empty list throws
+            // and is reported as a failure.
+            var input_ids = input.First().GetInput() as Identifier;
+            var sel_obj = InputDefinitionFactory.GetDrawingObject(input.First());
+            var processing_object = sel_obj as ReinforcementBase;
+            // Meshes are rejected again here because inputs can reach Run without going
+            // through the picker loop.
+            if (processing_object is null)
+            {
+                return false;
+            }
+            else if (processing_object is ReinforcementMesh)
+            {
+                return false;
+            }
+            var transform = new SetPlane(Model);
+
+
+            // Each Begin pushes a coordinate system; points passed to Add are registered
+            // with the helper while it is active. The view's display system is pushed
+            // first and the rebar or set system second, which is why End is called twice
+            // below.
+            transform.Begin(((View)processing_object.GetView()).DisplayCoordinateSystem);
+            var geometries = new List<RebarGeometry>();
+
+            if (processing_object is ReinforcementSetGroup)
+            {
+                var rebars = new List<SingleRebar>();
+                foreach (Identifier item in ((ReinforcementSetGroup)processing_object).GetModelIdentifiers())
+                {
+                    rebars.Add(Model.SelectModelObject(item) as SingleRebar);
+                }
+                // Geometry is taken only from the first bar of the group; the group is
+                // assumed to be non-empty and its first member to be a SingleRebar,
+                // otherwise First or the null cast throws and Run returns false.
+                geometries.AddRange(rebars.First().GetRebarGeometries(true).Cast<RebarGeometry>());
+
+
+                var set = rebars.First().GetRebarSet();
+                transform.Add(geometries.Select(x => x.Shape.Points.Cast<Point>().ToList()).ToList());
+                transform.Begin(set.GetCoordinateSystem());
+
+            }
+            else
+            {
+                var id = Model.SelectModelObject(processing_object.ModelIdentifier);
+                geometries = Get_geometiries(id);
+                var p_sel = geometries.SelectMany(x => x.Shape.Points.Cast<Point>()).ToList();
+
+                transform.Add(p_sel);
+                transform.Begin(id.GetCoordinateSystem());
+            }
+
+
+            List<List<Point>> points = new List<List<Point>>();
+
+            // The outline is built from every bar's first point followed by every bar's
+            // last point in reverse order, so the polygon walks out along the start ends
+            // and back along the far ends without crossing itself. With three bars A, B, C
+            // the order is A0, B0, C0, C1, B1, A1.
+            var p_0 = geometries.Select(x => x.Shape.Points.Cast<Point>().First()).ToList();
+            var p_1 = geometries.Select(x => x.Shape.Points.Cast<Point>().Last()).ToList();
+            p_1.Reverse();
+            p_0.AddRange(p_1);
+            // Copies are made so that the points transformed by the plane helper are not
+            // the same objects as the bar geometry points.
+            points.Add(p_0.Select(x => new Point(x)).ToList());
+
+
+
+            transform.Add(points);
+
+            // The two End calls unwind the two Begin calls in reverse order; removing one
+            // would leave a plane pushed when Place runs.
+            transform.End();
+            transform.End();
+
+            Place(points, processing_object.GetView());
 
             return true;
         }
