@@ -154,13 +154,10 @@ namespace Tekla.Structures.Drawing
             Color = color;
             Height = height;
             Name = name;
-            Italic = italic;
-            Bold = bold;
         }
         public DrawingColors Color;
         public double Height = 2.5;
         public string Name = "Arial";
-        public bool Italic, Bold;
     }
 
     public class LineTypeAttributes
@@ -289,14 +286,12 @@ namespace Tekla.Structures.Plugins
 
     public class PluginAttribute : Attribute
     {
-        public PluginAttribute(string name) { Name = name; }
-        public string Name { get; }
+        public PluginAttribute(string name) { }
     }
 
     public class PluginUserInterfaceAttribute : Attribute
     {
-        public PluginUserInterfaceAttribute(string description) { Description = description; }
-        public string Description { get; }
+        public PluginUserInterfaceAttribute(string description) { }
     }
 
     public class StructuresFieldAttribute : Attribute
