@@ -48,7 +48,7 @@ namespace GarnoRex
         {
             // Key, Line type         
             new KeyValuePair<string, DoubleCollection>("Solid", new DoubleCollection(new List<double> { 0 })),
-            new KeyValuePair<string, DoubleCollection>("Dash", new DoubleCollection(new List<double> { 3, 0 })),
+            new KeyValuePair<string, DoubleCollection>("Dash", new DoubleCollection(new List<double> { 3, 3 })),
             new KeyValuePair<string, DoubleCollection>("Dots", new DoubleCollection(new List<double> { 4, 4 })),
             new KeyValuePair<string, DoubleCollection>("Mark", new DoubleCollection(new List<double> { 7, 7 })),
             new KeyValuePair<string, DoubleCollection>("Mark_dot", new DoubleCollection(new List<double> { 7, 4, 4, 4 })),

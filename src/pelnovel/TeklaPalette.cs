@@ -308,11 +308,13 @@ namespace pelnovel
         {
             // Each menu item gets a 25×25 image filled solid with its palette colour.
             var image = new Bitmap(25, 25);
-            var graphics = Graphics.FromImage(image);
-            var brush = new SolidBrush(_teklaColorPallet[color]);
-            graphics.FillRectangle(brush, 0, 0, 25, 25);
+            using (var graphics = Graphics.FromImage(image))
+            using (var brush = new SolidBrush(_teklaColorPallet[color]))
+            {
+                graphics.FillRectangle(brush, 0, 0, 25, 25);
+            }
 
-            var item = new ToolStripMenuItem("清除 (0)" + color, image)
+            var item = new ToolStripMenuItem(color.ToString(), image)
             {
                 Tag = color,
                 AutoSize = false,
