@@ -64,9 +64,7 @@ namespace GarnoRex
 
         public override List<InputDefinition> DefineInput()
         {
-            List<InputDefinition> input = null;
-
-            InputList = input;
+            InputList = null;
 
             DrawingHandler = new DrawingHandler();
 
@@ -88,20 +86,20 @@ namespace GarnoRex
 
                 InputList = new List<InputDefinition>();
                 Picker picker = DrawingHandler.GetPicker();
-                Tuple<DrawingObject, ViewBase> tUple = null;
+                Tuple<DrawingObject, ViewBase> picked = null;
                 // Loops until a reinforcement object is picked; a mesh is rejected by clearing the
                 // pick so the prompt repeats. Cancelling the picker throws, which is caught below
                 // and leaves an empty input list.
-                while (tUple == null || !(tUple.Item1 is ReinforcementBase))
+                while (picked == null || !(picked.Item1 is ReinforcementBase))
                 {
-                    tUple = picker.PickObject(CSLocalization.GetText("Pick Mesh"));
-                    if (tUple.Item1 is Tekla.Structures.Drawing.ReinforcementMesh)
+                    picked = picker.PickObject(CSLocalization.GetText("Pick Mesh"));
+                    if (picked.Item1 is Tekla.Structures.Drawing.ReinforcementMesh)
                     {
                         Operation.DisplayPrompt(CSLocalization.GetText("Pick single rebar"));
-                        tUple = null;
+                        picked = null;
                     }
                 }
-                InputList.Add(InputDefinitionFactory.CreateInputDefinition(tUple.Item2, tUple.Item1));
+                InputList.Add(InputDefinitionFactory.CreateInputDefinition(picked.Item2, picked.Item1));
             }
             catch (Exception ex)
             {
@@ -128,7 +126,7 @@ namespace GarnoRex
             }
             catch (Exception exception)
             {
-                Console.WriteLine("" + exception.ToString() + "\n");
+                Console.WriteLine(exception.ToString() + "\n");
                 return false;
             }
 
@@ -142,12 +140,10 @@ namespace GarnoRex
         internal bool DrawOutline(List<InputDefinition> input)
         {
             DrawingHandler = new DrawingHandler();
-            Drawing drw = DrawingHandler.GetActiveDrawing();
             this.SetDefaultValues();
 
             // Assumes the input list holds at least one definition; an empty list throws
             // and is reported as a failure.
-            var input_ids = input.First().GetInput() as Identifier;
             var sel_obj = InputDefinitionFactory.GetDrawingObject(input.First());
             var processing_object = sel_obj as ReinforcementBase;
             // Meshes are rejected again here because inputs can reach Run without going
@@ -190,12 +186,12 @@ namespace GarnoRex
             }
             else
             {
-                var id = Model.SelectModelObject(processing_object.ModelIdentifier);
-                geometries = Get_geometiries(id);
+                var modelObject = Model.SelectModelObject(processing_object.ModelIdentifier);
+                geometries = Get_geometries(modelObject);
                 var p_sel = geometries.SelectMany(x => x.Shape.Points.Cast<Point>()).ToList();
 
                 transform.Add(p_sel);
-                transform.Begin(id.GetCoordinateSystem());
+                transform.Begin(modelObject.GetCoordinateSystem());
             }
 
 
@@ -231,11 +227,11 @@ namespace GarnoRex
         /// Maps a LineTypes static field name such as SolidLine to its value; an unknown name falls
         /// back to UndefinedLine instead of throwing.
         /// </summary>
-        static LineTypes String_to_LineType(string a)
+        static LineTypes String_to_LineType(string name)
         {
             try
             {
-                return typeof(LineTypes).GetField(a, BindingFlags.Static | BindingFlags.Public).GetValue(null) as LineTypes;
+                return typeof(LineTypes).GetField(name, BindingFlags.Static | BindingFlags.Public).GetValue(null) as LineTypes;
             }
             catch (Exception ex)
             {
@@ -248,31 +244,31 @@ namespace GarnoRex
         /// Collects geometries recursively: a single reinforcement contributes its own, a rebar set
         /// contributes those of all its reinforcements. Any other object yields an empty list.
         /// </summary>
-        static List<Tekla.Structures.Model.RebarGeometry> Get_geometiries(Tekla.Structures.Model.ModelObject a)
+        static List<Tekla.Structures.Model.RebarGeometry> Get_geometries(Tekla.Structures.Model.ModelObject modelObject)
         {
-            var l = new List<Tekla.Structures.Model.RebarGeometry>();
-            if (a is Reinforcement)
+            var geometries = new List<Tekla.Structures.Model.RebarGeometry>();
+            if (modelObject is Reinforcement)
             {
-                l.AddRange(((Reinforcement)a).GetRebarGeometries(true).Cast<RebarGeometry>());
-            } else if (a is RebarSet)
+                geometries.AddRange(((Reinforcement)modelObject).GetRebarGeometries(true).Cast<RebarGeometry>());
+            } else if (modelObject is RebarSet)
             {
-                foreach (Reinforcement item in ((RebarSet)a).GetReinforcements())
+                foreach (Reinforcement item in ((RebarSet)modelObject).GetReinforcements())
                 {
-                    l.AddRange(Get_geometiries(item));
+                    geometries.AddRange(Get_geometries(item));
                 }
             }
 
-            return l;
+            return geometries;
         }
-        void Place(List<List<Point>> a, ViewBase view)
+        void Place(List<List<Point>> outlines, ViewBase view)
         {
-            foreach (var i in a)
+            foreach (var outline in outlines)
             {
-                PointList p = new PointList();
+                PointList polygonPoints = new PointList();
 
-                i.ForEach(x => p.Add(x));
+                outline.ForEach(x => polygonPoints.Add(x));
 
-                Tekla.Structures.Drawing.Polygon polygon = new Tekla.Structures.Drawing.Polygon(view, p)
+                Tekla.Structures.Drawing.Polygon polygon = new Tekla.Structures.Drawing.Polygon(view, polygonPoints)
                 {
                     Attributes = { Line = { Color = (DrawingColors)Enum.Parse(typeof(DrawingColors), this.Data.LineColor), Type = String_to_LineType(this.Data.LineType) } }
                 };
@@ -292,7 +288,7 @@ namespace GarnoRex
         /// </summary>
         private void SetDefaultValues()
         {
-            Action<FieldInfo, object> fai = (fieldInfo, v) =>
+            Action<FieldInfo, object> setField = (fieldInfo, v) =>
             {
                 StructuresFieldAttribute sfa = null;
                 try
@@ -324,21 +320,21 @@ namespace GarnoRex
 
                 if (v is double && this.IsDefaultValue((double)v))
                 {
-                    fai(fieldInfo, 0.0);
+                    setField(fieldInfo, 0.0);
                     continue;
                 }
 
                 if (v is string && this.IsDefaultValue((string)v))
                 {
 
-                    fai(fieldInfo, String.Empty);
+                    setField(fieldInfo, String.Empty);
                     continue;
                 }
 
                 if (v is int && this.IsDefaultValue((int)v))
                 {
 
-                    fai(fieldInfo, 0);
+                    setField(fieldInfo, 0);
                     continue;
                 }
             }
@@ -381,9 +377,9 @@ internal sealed class Fnv1aHasher
             return num;
         }
         num = 2166136261u;
-        foreach (char turn in value)
+        foreach (char character in value)
         {
-            num ^= (uint)turn;
+            num ^= character;
             num *= 16777619u;
         }
         return num;
