@@ -14,7 +14,7 @@ namespace pelnovel
         /// The array index is the colour number written to the box. Its order must match the switch
         /// in GetColorFromTeklaColorPallet, which gives the same colours for numbers 1 to 14.
         /// </summary>
-        private readonly Color[] _teklaColorPallet = new[]
+        private readonly Color[] _teklaColorPalette = new[]
         {
             Color.FromArgb(0, 0, 0),            // 0
             Color.FromArgb(157, 157, 169),      // 1
@@ -36,14 +36,14 @@ namespace pelnovel
         private Form _dialog;
         private TextBox _textBoxSelect;
         private bool _showColor;
-        private TextBox[] _conectedTextBoxes;
+        private TextBox[] _connectedTextBoxes;
         private bool[] _isBlackUsed;
 
         public TeklaPalette()
         {
             // There are twenty fixed slots, one for each UsedTextBoxNN / UsedBlackNN property
             // pair. Both arrays must stay the same length.
-            _conectedTextBoxes = new TextBox[20];
+            _connectedTextBoxes = new TextBox[20];
             _isBlackUsed = new bool[20];
             _showColor = true;
             // Black is allowed for every slot unless a UsedBlack property turns it off.
@@ -51,11 +51,11 @@ namespace pelnovel
             {
                 _isBlackUsed[i] = true;
             }
-            // The count 15 must not exceed the palette length. Each item's Tag holds its palette
-            // index, and that index is the value written on click.
-            for (int i = 0; i < 15; i++)
+            // Each item's Tag holds its palette index, and that index is the value written on
+            // click.
+            for (int i = 0; i < _teklaColorPalette.Length; i++)
             {
-                Items.Add(CreatePalletItem(i));
+                Items.Add(CreatePaletteItem(i));
             }
         }
 
@@ -90,7 +90,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox01 { get => _conectedTextBoxes[0]; set => _conectedTextBoxes[0] = value; }
+        public TextBox UsedTextBox01 { get => _connectedTextBoxes[0]; set => _connectedTextBoxes[0] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -98,7 +98,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox02 { get => _conectedTextBoxes[1]; set => _conectedTextBoxes[1] = value; }
+        public TextBox UsedTextBox02 { get => _connectedTextBoxes[1]; set => _connectedTextBoxes[1] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -106,7 +106,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox03 { get => _conectedTextBoxes[2]; set => _conectedTextBoxes[2] = value; }
+        public TextBox UsedTextBox03 { get => _connectedTextBoxes[2]; set => _connectedTextBoxes[2] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -114,7 +114,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox04 { get => _conectedTextBoxes[3]; set => _conectedTextBoxes[3] = value; }
+        public TextBox UsedTextBox04 { get => _connectedTextBoxes[3]; set => _connectedTextBoxes[3] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -122,7 +122,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox05 { get => _conectedTextBoxes[4]; set => _conectedTextBoxes[4] = value; }
+        public TextBox UsedTextBox05 { get => _connectedTextBoxes[4]; set => _connectedTextBoxes[4] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -130,7 +130,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox06 { get => _conectedTextBoxes[5]; set => _conectedTextBoxes[5] = value; }
+        public TextBox UsedTextBox06 { get => _connectedTextBoxes[5]; set => _connectedTextBoxes[5] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -138,7 +138,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox07 { get => _conectedTextBoxes[6]; set => _conectedTextBoxes[6] = value; }
+        public TextBox UsedTextBox07 { get => _connectedTextBoxes[6]; set => _connectedTextBoxes[6] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -146,7 +146,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox08 { get => _conectedTextBoxes[7]; set => _conectedTextBoxes[7] = value; }
+        public TextBox UsedTextBox08 { get => _connectedTextBoxes[7]; set => _connectedTextBoxes[7] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -154,7 +154,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox09 { get => _conectedTextBoxes[8]; set => _conectedTextBoxes[8] = value; }
+        public TextBox UsedTextBox09 { get => _connectedTextBoxes[8]; set => _connectedTextBoxes[8] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -162,7 +162,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox10 { get => _conectedTextBoxes[9]; set => _conectedTextBoxes[9] = value; }
+        public TextBox UsedTextBox10 { get => _connectedTextBoxes[9]; set => _connectedTextBoxes[9] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -170,7 +170,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox11 { get => _conectedTextBoxes[10]; set => _conectedTextBoxes[10] = value; }
+        public TextBox UsedTextBox11 { get => _connectedTextBoxes[10]; set => _connectedTextBoxes[10] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -178,7 +178,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox12 { get => _conectedTextBoxes[11]; set => _conectedTextBoxes[11] = value; }
+        public TextBox UsedTextBox12 { get => _connectedTextBoxes[11]; set => _connectedTextBoxes[11] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -186,7 +186,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox13 { get => _conectedTextBoxes[12]; set => _conectedTextBoxes[12] = value; }
+        public TextBox UsedTextBox13 { get => _connectedTextBoxes[12]; set => _connectedTextBoxes[12] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -194,7 +194,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox14 { get => _conectedTextBoxes[13]; set => _conectedTextBoxes[13] = value; }
+        public TextBox UsedTextBox14 { get => _connectedTextBoxes[13]; set => _connectedTextBoxes[13] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -202,7 +202,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox15 { get => _conectedTextBoxes[14]; set => _conectedTextBoxes[14] = value; }
+        public TextBox UsedTextBox15 { get => _connectedTextBoxes[14]; set => _connectedTextBoxes[14] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -210,7 +210,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox16 { get => _conectedTextBoxes[15]; set => _conectedTextBoxes[15] = value; }
+        public TextBox UsedTextBox16 { get => _connectedTextBoxes[15]; set => _connectedTextBoxes[15] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -218,7 +218,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox17 { get => _conectedTextBoxes[16]; set => _conectedTextBoxes[16] = value; }
+        public TextBox UsedTextBox17 { get => _connectedTextBoxes[16]; set => _connectedTextBoxes[16] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -226,7 +226,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox18 { get => _conectedTextBoxes[17]; set => _conectedTextBoxes[17] = value; }
+        public TextBox UsedTextBox18 { get => _connectedTextBoxes[17]; set => _connectedTextBoxes[17] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -234,7 +234,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox19 { get => _conectedTextBoxes[18]; set => _conectedTextBoxes[18] = value; }
+        public TextBox UsedTextBox19 { get => _connectedTextBoxes[18]; set => _connectedTextBoxes[18] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -242,7 +242,7 @@ namespace pelnovel
         [DefaultValue("")]
         [Category("pelnovel")]
         [Description("Set used text box.")]
-        public TextBox UsedTextBox20 { get => _conectedTextBoxes[19]; set => _conectedTextBoxes[19] = value; }
+        public TextBox UsedTextBox20 { get => _connectedTextBoxes[19]; set => _connectedTextBoxes[19] = value; }
         [DefaultValue(true)]
         [Category("pelnovel")]
         [Description("Set using of black color.")]
@@ -304,12 +304,12 @@ namespace pelnovel
             }
         }
 
-        private ToolStripMenuItem CreatePalletItem(int color)
+        private ToolStripMenuItem CreatePaletteItem(int color)
         {
             // Each menu item gets a 25×25 image filled solid with its palette colour.
             var image = new Bitmap(25, 25);
             using (var graphics = Graphics.FromImage(image))
-            using (var brush = new SolidBrush(_teklaColorPallet[color]))
+            using (var brush = new SolidBrush(_teklaColorPalette[color]))
             {
                 graphics.FillRectangle(brush, 0, 0, 25, 25);
             }
@@ -326,7 +326,7 @@ namespace pelnovel
 
         private void CmsItem_Click(object sender, EventArgs e)
         {
-            // Only menu items built by CreatePalletItem are wired to this handler, so the sender
+            // Only menu items built by CreatePaletteItem are wired to this handler, so the sender
             // always carries an int Tag.
             ToolStripMenuItem item = sender as ToolStripMenuItem;
             // Nothing is written until an arrow has been clicked, because that click is what
@@ -350,20 +350,20 @@ namespace pelnovel
             }
         }
 
-        private void CreatePalletControls(TextBox box)
+        private void CreatePaletteControls(TextBox box)
         {
             // The arrow label sits at the right edge of the box. For right-aligned text it moves
             // to the left edge so the digits stay visible. addShift puts the swatch beside the
             // arrow, on the side facing the text. For example, a 100-wide left-aligned box puts
             // the arrow at x=80 and the swatch at 80-20 = 60.
-            int horizontalOffset = box.Width - 20;
+            int horizontalOffset = box.Width - _colorButtonWidth;
             int addShift = -1;
             if (box.TextAlign == HorizontalAlignment.Right)
             {
                 horizontalOffset = 0;
                 addShift = 1;
             }
-            var bottonButton = new Label
+            var arrowButton = new Label
             {
                 Parent = box,
                 Name = box.Name + "_Button",
@@ -377,7 +377,7 @@ namespace pelnovel
             };
             // Only the arrow opens the menu. The swatch is display only and starts hidden until a
             // valid number is shown.
-            bottonButton.MouseClick += BottonButton_MouseClick;
+            arrowButton.MouseClick += ArrowButton_MouseClick;
 
             var colorButton = new Label
             {
@@ -386,7 +386,7 @@ namespace pelnovel
                 Text = string.Empty,
                 BackColor = SystemColors.Window,
                 Size = new Size(_colorButtonWidth, box.Height - 4),
-                Location = new Point(horizontalOffset + bottonButton.Width * addShift, 0),
+                Location = new Point(horizontalOffset + arrowButton.Width * addShift, 0),
                 Cursor = Cursors.Default,
                 BorderStyle = BorderStyle.FixedSingle,
                 Visible = false
@@ -419,7 +419,7 @@ namespace pelnovel
                         // and written back to the dialog attributes. Setting Text raises
                         // TextChanged again, so the nested call draws the swatch for 1, and this
                         // call stops.
-                        if (!IsBlackColorAvaiable(box) && val == 0)
+                        if (!IsBlackColorAvailable(box) && val == 0)
                         {
                             val = 1;
                             box.Text = val.ToString();
@@ -446,13 +446,13 @@ namespace pelnovel
             }
         }
 
-        private void ResizePaletControl(TextBox box)
+        private void ResizePaletteControl(TextBox box)
         {
             // Automatic sizing is turned off so that the width set here is kept rather than
             // recomputed from the item text.
             AutoSize = false;
-            // l starts at 4 to leave room for the menu border around the stacked items.
-            int l = 4;
+            // height starts at 4 to leave room for the menu border around the stacked items.
+            int height = 4;
             // The menu is at least 85 wide, and wider only to match a wider box. Every item is
             // stretched to that width less one.
             int width = 85 < box.Width ? box.Width : 85;
@@ -460,12 +460,12 @@ namespace pelnovel
             foreach (ToolStripItem item in Items)
             {
                 item.Size = new Size(width - 1, item.Height);
-                l += item.Height;
+                height += item.Height;
             }
-            Size = new Size(width, l);
+            Size = new Size(width, height);
         }
 
-        private void BottonButton_MouseClick(object sender, MouseEventArgs e)
+        private void ArrowButton_MouseClick(object sender, MouseEventArgs e)
         {
             // The arrow label's parent is the text box it was created in, which gives the box that
             // will receive the picked value.
@@ -475,22 +475,22 @@ namespace pelnovel
                 // Remembers which box the menu is open for, because all attached boxes share one
                 // menu.
                 _textBoxSelect = tb;
-                ResizePaletControl(tb);
-                ((ToolStripMenuItem)Items[0]).Visible = IsBlackColorAvaiable(tb);
+                ResizePaletteControl(tb);
+                ((ToolStripMenuItem)Items[0]).Visible = IsBlackColorAvailable(tb);
                 // Opens the menu just under the box and slightly to its left, so it lines up with
                 // the box edges.
                 Show(tb, new Point(-2, tb.Size.Height - 2));
             }
         }
 
-        private bool IsBlackColorAvaiable(TextBox box)
+        private bool IsBlackColorAvailable(TextBox box)
         {
             bool isBlackUsed = true;
             // The loop does not break, so if one box sits in several slots, the last slot's flag
             // wins. A box in no slot allows black.
-            for (int i = 0; i < _conectedTextBoxes.Length; i++)
+            for (int i = 0; i < _connectedTextBoxes.Length; i++)
             {
-                if (_conectedTextBoxes[i] == box)
+                if (_connectedTextBoxes[i] == box)
                 {
                     isBlackUsed = _isBlackUsed[i];
                 }
@@ -504,14 +504,14 @@ namespace pelnovel
         /// </summary>
         private void _Dialog_Load(object sender, EventArgs e)
         {
-            for (int i = 0; i < _conectedTextBoxes.Length; i++)
+            for (int i = 0; i < _connectedTextBoxes.Length; i++)
             {
-                if (_conectedTextBoxes[i] != null)
+                if (_connectedTextBoxes[i] != null)
                 {
-                    CreatePalletControls(_conectedTextBoxes[i]);
-                    if (!string.IsNullOrWhiteSpace(_conectedTextBoxes[i].Text))
+                    CreatePaletteControls(_connectedTextBoxes[i]);
+                    if (!string.IsNullOrWhiteSpace(_connectedTextBoxes[i].Text))
                     {
-                        UpdateShownColor(_conectedTextBoxes[i]);
+                        UpdateShownColor(_connectedTextBoxes[i]);
                     }
                 }
             }
