@@ -53,10 +53,10 @@ namespace pelnovel.DrawingExtensions
         {
             // For these annotation types a four-segment outer loop is skipped and yields null;
             // callers filter nulls out of the child lists.
-            var hasArcPrimitive = new List<Type> { typeof(Text), typeof(MarkBase), typeof(SectionMarkBase), typeof(DetailMark), typeof(WeldMark), typeof(DimensionBase) }.
+            var isAnnotation = new List<Type> { typeof(Text), typeof(MarkBase), typeof(SectionMarkBase), typeof(DetailMark), typeof(WeldMark), typeof(DimensionBase) }.
                 Any(type => type.IsAssignableFrom(parent.GetType()));
-            if ((hasArcPrimitive &&
-                polygonPrimitive.OuterLoop.Segments.Count() == 4))
+            if (isAnnotation &&
+                polygonPrimitive.OuterLoop.Segments.Count() == 4)
             {
                 return null;
             }
@@ -65,13 +65,13 @@ namespace pelnovel.DrawingExtensions
             // Only one bulge is kept per polygon: the last non-zero arc bulge in the loop wins,
             // and a loop with no arcs stays straight (0).
             double bulge = 0;
-            foreach (var point in polygonPrimitive.OuterLoop.Segments)
+            foreach (var segment in polygonPrimitive.OuterLoop.Segments)
             {
-                if (point is ArcPrimitive && Compare.NZ((point as ArcPrimitive).Bulge))
-                    bulge = (point as ArcPrimitive).Bulge;
+                if (segment is ArcPrimitive arc && Compare.NZ(arc.Bulge))
+                    bulge = arc.Bulge;
                 // Only segment start points are taken; a closed loop's end point repeats the next
                 // start, so no point is lost.
-                points.Add(point.StartPoint.ToDrawingPoint(scaleFactor));
+                points.Add(segment.StartPoint.ToDrawingPoint(scaleFactor));
             }
 
             var polygon = new Polygon(view, points)
@@ -92,11 +92,11 @@ namespace pelnovel.DrawingExtensions
             {
                 var innerPoints = new PointList();
                 double innerBulge = 0;
-                foreach (var point in innerPoly.Segments)
+                foreach (var segment in innerPoly.Segments)
                 {
-                    if (point is ArcPrimitive && Compare.NZ((point as ArcPrimitive).Bulge))
-                        innerBulge = (point as ArcPrimitive).Bulge;
-                    innerPoints.Add(point.StartPoint.ToDrawingPoint(scaleFactor));
+                    if (segment is ArcPrimitive arc && Compare.NZ(arc.Bulge))
+                        innerBulge = arc.Bulge;
+                    innerPoints.Add(segment.StartPoint.ToDrawingPoint(scaleFactor));
                 }
 
                 var innerPolygon = new Polygon(view, innerPoints);
@@ -228,8 +228,7 @@ namespace pelnovel.DrawingExtensions
         {
             if (brush == null) return;
 
-            var customHatch = brush is CustomHatch;
-            if (customHatch)
+            if (brush is CustomHatch)
             {
                 var customHatchBrush = brush as CustomHatch;
                 hatch.Name = "SOLID";
