@@ -228,9 +228,8 @@ namespace pelnovel.DrawingExtensions
         {
             if (brush == null) return;
 
-            if (brush is CustomHatch)
+            if (brush is CustomHatch customHatchBrush)
             {
-                var customHatchBrush = brush as CustomHatch;
                 hatch.Name = "SOLID";
                 hatch.Color = (DrawingHatchColors)customHatchBrush.Color;
                 hatch.BackgroundColor = (DrawingHatchColors)customHatchBrush.BackgroundColor;
@@ -242,9 +241,8 @@ namespace pelnovel.DrawingExtensions
                 hatch.ScaleX = customHatchBrush.PatternScaleVector.X;
                 hatch.ScaleY = customHatchBrush.PatternScaleVector.Y;
             }
-            else if (brush is GdiBrush)
+            else if (brush is GdiBrush gdiBrush)
             {
-                var gdiBrush = brush as GdiBrush;
                 // The hatch name is built from the GDI brush type name in upper case, prefixed
                 // with GDI, so it depends on the enum member names.
                 hatch.Name = "GDI" + Enum.GetName(typeof(GdiBrushType), gdiBrush.Type).ToUpper();
